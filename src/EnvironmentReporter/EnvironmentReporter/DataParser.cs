@@ -58,7 +58,7 @@ namespace EnvironmentReporter
 
             if (multiplier > 0)
             {
-                x /= 10 * multiplier;
+                x /= (decimal) Math.Pow(10, multiplier);
             }
 
             // Which value

@@ -15,8 +15,8 @@ namespace EnvironmentReporter
         /// </summary>
         public static void Initialize()
         {
-            string logPath = string.Format("{0}\\log_{1:yyyy}_{1:MMM}_.txt", Directory.GetCurrentDirectory(),
-                DateTime.Today);
+            string logPath = Path.Combine(Directory.GetCurrentDirectory(), string.Format("log_{0:yyyy}_{0:MMM}_.txt",
+                DateTime.Today));
             sw = new StreamWriter(File.Open(logPath, FileMode.Append));
         }
 
