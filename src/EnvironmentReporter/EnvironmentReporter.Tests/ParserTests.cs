@@ -15,10 +15,10 @@ namespace EnvironmentReporter
         [Theory]
         [InlineData("-port", " com7 ", "-room", " 204 ")]
         [InlineData("-room", "204", "-port", "COM7")]
-        public void ParseAcceptsPortAndRoom(string a, string b, string c, string d)
+        public void ParseAcceptsPortAndRoom(params string[] args)
         {
             ArgParser.Portname = ArgParser.Room = "";
-            Assert.True(ArgParser.Parse(new[] { a, b, c, d }));
+            Assert.True(ArgParser.Parse(args));
             Assert.Equal("COM7", ArgParser.Portname);
             Assert.Equal("204", ArgParser.Room);
         }

@@ -43,13 +43,13 @@ namespace EnvironmentReporter
                 return;
 
             // Value
-            decimal x;
-            if (!decimal.TryParse(str.Substring(6), out x))
+            decimal value;
+            if (!decimal.TryParse(str.Substring(6), out value))
                 return;
 
             // Negative
             if (str[4] == '1')
-                x *= -1;
+                value *= -1;
 
             // Multiplier
             byte multiplier;
@@ -58,20 +58,20 @@ namespace EnvironmentReporter
 
             if (multiplier > 0)
             {
-                x /= (decimal) Math.Pow(10, multiplier);
+                value /= (decimal) Math.Pow(10, multiplier);
             }
 
             // Which value
             switch (str[1])
             {
                 case '1':
-                    Humidity = x;
+                    Humidity = value;
                     break;
                 case '2':
-                    Temperature = x;
+                    Temperature = value;
                     break;
                 case '3':
-                    Pressure = x;
+                    Pressure = value;
                     break;
             }
         }
